@@ -61,9 +61,9 @@ namespace Installer.InstallTools.Internationalization
             // specifier.
             for (int i = 1; dotIndex > 0 && i < c_MaxDots; dotIndex = resxFileName.LastIndexOf('.', dotIndex - 1), ++i) { }
 
-            resourceSetName = resxFileName.Substring(0, dotIndex);
+            resourceSetName = resxFileName.Substring(0, dotIndex < 0 ? lastDotIndex : dotIndex);
 
-            languageSpecifier = resxFileName.Substring(dotIndex + 1, (lastDotIndex - dotIndex - 1));
+            languageSpecifier = dotIndex < 0 ? string.Empty : resxFileName.Substring(dotIndex + 1, (lastDotIndex - dotIndex - 1));
         }
 
 		/// <summary>
