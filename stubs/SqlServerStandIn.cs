@@ -16,6 +16,7 @@ namespace Installer.InstallTools.Internationalization.Stubs
 {
     public class SqlServerStandIn
     {
+        private const string c_ServerName = "SqlServerStandIn";
         private const string c_LoginDatabase = "master";
         private const string c_ProcedureName = "Internationalization.WriteLocalizedString";
         private const byte c_Prelogin = 0x12;
@@ -150,12 +151,11 @@ namespace Installer.InstallTools.Internationalization.Stubs
             WriteDatabaseChange(writer, c_LoginDatabase, c_LoginDatabase);
             writer.Write(c_CollationChange);
 
-            string programName = "SqlServerStandIn";
             writer.Write((byte)0xAD);
-            writer.Write((ushort)(1 + 4 + 1 + 2 * programName.Length + 4));
+            writer.Write((ushort)(1 + 4 + 1 + 2 * c_ServerName.Length + 4));
             writer.Write((byte)0x01);
             writer.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-            WriteBVarChar(writer, programName);
+            WriteBVarChar(writer, c_ServerName);
             writer.Write(new byte[] { 0x0F, 0x00, 0x07, 0xD0 });
             WriteDone(writer, 0xFD, 0, 0);
         }
@@ -275,15 +275,14 @@ namespace Installer.InstallTools.Internationalization.Stubs
 
         private static void WriteError(BinaryWriter writer, int number, string message)
         {
-            string serverName = "SqlServerStandIn";
             writer.Write((byte)0xAA);
-            writer.Write((ushort)(4 + 1 + 1 + 2 + 2 * message.Length + 1 + 2 * serverName.Length + 1 + 4));
+            writer.Write((ushort)(4 + 1 + 1 + 2 + 2 * message.Length + 1 + 2 * c_ServerName.Length + 1 + 4));
             writer.Write(number);
             writer.Write((byte)1);
             writer.Write((byte)16);
             writer.Write((ushort)message.Length);
             writer.Write(Encoding.Unicode.GetBytes(message));
-            WriteBVarChar(writer, serverName);
+            WriteBVarChar(writer, c_ServerName);
             WriteBVarChar(writer, string.Empty);
             writer.Write(1);
         }
